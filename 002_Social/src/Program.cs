@@ -1,0 +1,35 @@
+using System;
+using Database;
+
+namespace Social
+{
+    class Program
+    {
+        static void Main(string[] args)
+        {
+            AppDomain domain = AppDomain.CurrentDomain;
+            domain.UnhandledException += OnUnhandledException;
+
+            DatabaseContainer databaseContainer = new DatabaseContainer();
+            ConnectionManager connnection = new ConnectionManager();
+        }
+
+        private static void OnUnhandledException(object sender, UnhandledExceptionEventArgs e)
+        {
+            string name = "crash_log";
+            int num = 1;
+            string path = System.Environment.CurrentDirectory + "/" + name + ".txt";
+            string hey = e.ExceptionObject.ToString();
+            while (System.IO.File.Exists(path))
+            {
+                path = System.Environment.CurrentDirectory + "/" + name + num + ".txt";
+                num += 1;
+            }
+            using (System.IO.StreamWriter file =
+                new System.IO.StreamWriter(path))
+            {
+                file.WriteLine(hey);
+            }
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Social {
+    public enum SocialTag {
+        Login,
+        ChatInfo,
+        Whisper
+    }
+}
