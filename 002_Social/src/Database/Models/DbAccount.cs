@@ -1,0 +1,7 @@
+namespace Database.Models
+{
+    public class DbAccount
+    {
+        public string username;
+    }
+}
