@@ -1,7 +1,7 @@
 using Database;
 using Database.Models;
 using System;
-using System.Collections.Generic;
+using System.Collections.Concurrent;
 using Telepathy;
 using Utility;
 
@@ -15,13 +15,13 @@ namespace Social
         private Clock clock;
         private PacketFactory packetFactory;
 
-        public Dictionary<int, DbAccount> players { get; private set; }
+        public ConcurrentDictionary<int, DbAccount> players { get; private set; }
 
         public ConnectionManager()
         {
             Instance = this;
 
-            players = new Dictionary<int, DbAccount>();
+            players = new ConcurrentDictionary<int, DbAccount>();
             packetFactory = new PacketFactory();
             server = new Server();
             server.Start(serverPort);
@@ -35,6 +35,10 @@ namespace Social
             while (server.Active)
             {
                 var input = Console.ReadLine();
+                if (input == null)
+                {
+                    break;
+                }
 
                 if (input.Length > 0)
                 {
@@ -81,7 +85,7 @@ namespace Social
                         packetFactory.OnMessageReceived(Utilities.Proto.Deserialize<Packet>(msg.data), msg.connectionId);
                         break;
                     case EventType.Disconnected:
-                        players.Remove(msg.connectionId);
+                        players.TryRemove(msg.connectionId, out _);
                         break;
                 }
             }

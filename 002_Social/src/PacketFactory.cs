@@ -36,7 +36,7 @@ namespace Social
 
                     if (!ConnectionManager.Instance.players.ContainsKey(connectionId))
                     {
-                        ConnectionManager.Instance.players.Add(connectionId, account);
+                        ConnectionManager.Instance.players.TryAdd(connectionId, account);
                     }
                 }
                 else
@@ -48,7 +48,7 @@ namespace Social
 
         public void HandleWhisperPacket(WhisperPacket packet, int connectionId)
         {
-            var playerPair = ConnectionManager.Instance.players.AsEnumerable().Where(x => x.Value.username.ToLower().Equals(packet.target.ToLower())).FirstOrDefault();
+            var playerPair = ConnectionManager.Instance.players.AsEnumerable().Where(x => x.Value.username.ToLower().Equals(packet.target?.ToLower())).FirstOrDefault();
 
             if (playerPair.Value != null)
             {

@@ -36,6 +36,11 @@ namespace Social
         [ProtoMember(4)]
         public byte b;
 
+        public ChatInfoPacket()
+        {
+            tag = SocialTag.ChatInfo;
+        }
+
         public ChatInfoPacket(string newMessage, byte newR, byte newG, byte newB)
         {
             message = newMessage;

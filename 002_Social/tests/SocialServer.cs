@@ -7,8 +7,8 @@ using System.Linq;
 using System.Net.Sockets;
 using System.Threading;
 using Microsoft.Data.Sqlite;
-using ProtoBuf.Meta;
 using Social;
+using Utility;
 using Xunit;
 
 // The built Social program, started as a process in a temporary folder with standard input kept open.
@@ -32,11 +32,17 @@ public sealed class SocialServer : IDisposable
         WaitFor(() => { try { new TcpClient("127.0.0.1", 1822).Dispose(); return true; } catch (SocketException) { return false; } });
     }
 
+    public SqliteConnection OpenDatabase()
+    {
+        var connection = new SqliteConnection("Data Source=" + Path.Combine(Folder, "social.db") + ";Pooling=false");
+        connection.Open();
+        return connection;
+    }
+
     public void AddAccount(string username, int sessionId)
     {
-        using (var connection = new SqliteConnection("Data Source=" + Path.Combine(Folder, "social.db") + ";Pooling=false"))
+        using (var connection = OpenDatabase())
         {
-            connection.Open();
             var command = connection.CreateCommand();
             command.CommandText = "INSERT INTO accounts (username, session_id) VALUES ($username, $sessionId)";
             command.Parameters.AddWithValue("$username", username);
@@ -79,24 +85,17 @@ public sealed class SocialServer : IDisposable
     }
 }
 
-// A game client: each message is a 4-byte big-endian length and a protobuf-net packet.
+// A game client: each message is a 4-byte big-endian length and a packet written by the server's own protobuf helpers.
 public sealed class Client : IDisposable
 {
-    private static readonly RuntimeTypeModel Model = RuntimeTypeModel.Create();
     private readonly TcpClient tcp = new TcpClient("127.0.0.1", 1822) { ReceiveTimeout = 10000 };
-
-    static Client()
-    {
-        Model[typeof(ChatInfoPacket)].UseConstructor = false;
-    }
 
     public void Send(Packet packet)
     {
-        var body = new MemoryStream();
-        Model.Serialize(body, packet);
+        var body = Utilities.Proto.Serialize(packet);
         var frame = new byte[4 + body.Length];
-        BinaryPrimitives.WriteInt32BigEndian(frame, (int)body.Length);
-        body.ToArray().CopyTo(frame, 4);
+        BinaryPrimitives.WriteInt32BigEndian(frame, body.Length);
+        body.CopyTo(frame, 4);
         tcp.GetStream().Write(frame);
     }
 
@@ -106,7 +105,7 @@ public sealed class Client : IDisposable
         tcp.GetStream().ReadExactly(header);
         var body = new byte[BinaryPrimitives.ReadInt32BigEndian(header)];
         tcp.GetStream().ReadExactly(body);
-        return Assert.IsType<T>(Model.Deserialize<Packet>(new MemoryStream(body)));
+        return Assert.IsType<T>(Utilities.Proto.Deserialize<Packet>(body));
     }
 
     public void Dispose() => tcp.Dispose();

@@ -45,7 +45,7 @@ public class SocialTests
     }
 
     [Fact]
-    public void WhisperToAPlayerWhoLeftIsNotFound()
+    public void WhisperToAPlayerWhoLeftOrToNoOneIsNotFound()
     {
         using (var server = new SocialServer())
         using (var alice = server.Login("alice", 1))
@@ -55,8 +55,13 @@ public class SocialTests
 
             alice.Send(new WhisperPacket { target = "bob", message = "hi" });
 
-            var info = alice.Receive<ChatInfoPacket>();
-            Assert.Equal(("Player not found.", (byte)255, (byte)0, (byte)0), (info.message, info.r, info.g, info.b));
+            alice.Send(new WhisperPacket { message = "hi" });
+
+            foreach (var attempt in new[] { "bob", "no target" })
+            {
+                var info = alice.Receive<ChatInfoPacket>();
+                Assert.Equal(("Player not found.", (byte)255, (byte)0, (byte)0), (info.message, info.r, info.g, info.b));
+            }
         }
     }
 
@@ -87,11 +92,29 @@ public class SocialTests
         {
             File.WriteAllText(Path.Combine(server.Folder, "crash_log.txt"), "earlier crash");
 
-            server.Process.StandardInput.Close(); // ReadLine then returns null, which the input loop doesn't expect
+            using (var database = server.OpenDatabase())
+            {
+                var command = database.CreateCommand();
+                command.CommandText = "DROP TABLE accounts"; // the next login then fails in the database
+                command.ExecuteNonQuery();
+            }
+            using (var client = new Client())
+                client.Send(new LoginPacket { sessionId = 1 });
             server.Process.WaitForExit();
 
             Assert.Equal("earlier crash", File.ReadAllText(Path.Combine(server.Folder, "crash_log.txt")));
-            Assert.Contains("NullReferenceException", File.ReadAllText(Path.Combine(server.Folder, "crash_log1.txt")));
+            Assert.Contains("no such table: accounts", File.ReadAllText(Path.Combine(server.Folder, "crash_log1.txt")));
+        }
+    }
+
+    [Fact]
+    public void ServerGoesOnWhenStandardInputEnds()
+    {
+        using (var server = new SocialServer())
+        {
+            server.Process.StandardInput.Close();
+            using (server.Login("alice", 1))
+                Assert.False(server.Process.HasExited);
         }
     }
 }
