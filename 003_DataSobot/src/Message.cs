@@ -265,7 +265,7 @@ namespace DataSobot
     /// </summary>
     public class PromoShopData : Message
     {
-        new public int Kod = 20;
+        public PromoShopData() { Kod = 20; }
     }
 
     public class PromoDataInfo
@@ -278,8 +278,8 @@ namespace DataSobot
 
     public class PromoShopResponse : Message
     {
+        public PromoShopResponse() { Kod = 21; }
         public PromoDataInfo[] PromoDatas { get; set; }
-        new public int Kod = 21;
     }
 
 

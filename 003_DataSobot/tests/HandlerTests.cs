@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using DataSobot;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 public class HandlerTests
@@ -26,6 +27,7 @@ public class HandlerTests
         var back = Handler.GetMessage(json);
 
         Assert.IsType(type, back);
+        Assert.Equal((int)JObject.Parse(json)["Kod"], back.Kod);
         Assert.Equal(json, Handler.GetJson(back));
     }
 
