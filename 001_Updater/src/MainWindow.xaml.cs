@@ -53,7 +53,16 @@ namespace Updater
 
         private async void MetroWindow_Loaded(object sender, RoutedEventArgs e)
         {
-            var versions = await GetVersions();
+            VersionData[] versions;
+            try
+            {
+                versions = await GetVersions();
+            }
+            catch (Exception exc)
+            {
+                await DialogManager.ShowMessageAsync(this, "Ошибка.", "Не удалось получить список версий. " + exc.Message);
+                return;
+            }
             double pos = startPos;
             foreach (var v in versions.OrderByDescending(a => a.ReleseDate))
             {
@@ -69,6 +78,7 @@ namespace Updater
             if (!baseDir.EndsWith(Path.DirectorySeparatorChar.ToString()))
                 baseDir += Path.DirectorySeparatorChar;
 
+            Exception error = null;
             using (ZipArchive archive = ZipFile.OpenRead(path_file))
             {
                 foreach (ZipArchiveEntry file in archive.Entries)
@@ -91,16 +101,20 @@ namespace Updater
                             FileInfo fi = new FileInfo(fullPath);
                             try
                             {
+                                fi.Directory.Create();
                                 file.ExtractToFile(fullPath, true);
                             }
-                            catch
+                            catch (Exception exc)
                             {
+                                error = exc;
                             }
                         }
                     }
                 }
 
             }
+            if (error != null)
+                throw error;
         }
 
         private Grid CreateBlockContent(VersionData data, double topPos)
@@ -165,14 +179,13 @@ namespace Updater
                     var path = await LoadProgram(data.Url);
                     Extract(path);
                     File.Delete(path);
-
-                    this.progress.Visibility = Visibility.Hidden;
-                    this.grid.Visibility = Visibility.Visible;
                 }
                 catch (Exception exc)
                 {
                     ex = exc;
                 }
+                this.progress.Visibility = Visibility.Hidden;
+                this.grid.Visibility = Visibility.Visible;
 
 
                 if (ex != null)
