@@ -71,7 +71,7 @@ public sealed class SocialServer : IDisposable
         while (!condition())
         {
             if (watch.Elapsed > TimeSpan.FromSeconds(20))
-                throw new TimeoutException();
+                throw new System.TimeoutException();
             Thread.Sleep(50);
         }
     }

@@ -1,11 +1,11 @@
 using System;
 
 namespace Social {
-    public class TimeoutExceprion : Exception {
+    public class TimeoutException : Exception {
         /// <summary>
         /// Only a parameterless constructor exists, so callers cannot change the message.
         /// </summary>
-        public TimeoutExceprion() : base("Сервер не отвечает на запросы.") {
+        public TimeoutException() : base("Сервер не отвечает на запросы.") {
         }
     }
 }
