@@ -7,11 +7,10 @@ namespace Social
     {
         static void Main(string[] args)
         {
-            AppDomain domain = AppDomain.CurrentDomain;
-            domain.UnhandledException += OnUnhandledException;
+            AppDomain.CurrentDomain.UnhandledException += OnUnhandledException;
 
-            DatabaseContainer databaseContainer = new DatabaseContainer();
-            ConnectionManager connnection = new ConnectionManager();
+            new DatabaseContainer();
+            new ConnectionManager();
         }
 
         private static void OnUnhandledException(object sender, UnhandledExceptionEventArgs e)
@@ -19,7 +18,6 @@ namespace Social
             string name = "crash_log";
             int num = 1;
             string path = System.Environment.CurrentDirectory + "/" + name + ".txt";
-            string hey = e.ExceptionObject.ToString();
             while (System.IO.File.Exists(path))
             {
                 path = System.Environment.CurrentDirectory + "/" + name + num + ".txt";
@@ -28,7 +26,7 @@ namespace Social
             using (System.IO.StreamWriter file =
                 new System.IO.StreamWriter(path))
             {
-                file.WriteLine(hey);
+                file.WriteLine(e.ExceptionObject.ToString());
             }
         }
     }
