@@ -34,7 +34,7 @@ namespace Updater
                 get;
                 set;
             }
-            public System.DateTime ReleseDate
+            public DateTime ReleseDate
             {
                 get;
                 set;
@@ -125,22 +125,22 @@ namespace Updater
             g.Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#FFA8AE9F"));
             g.Height = 90;
 
-            Label l = new Label();
-            l.FontWeight = FontWeights.Bold;
-            l.HorizontalAlignment = HorizontalAlignment.Left;
-            l.VerticalAlignment = VerticalAlignment.Top;
-            l.Margin = new Thickness(5, 0, 0, 0);
-            l.Content = data.Version;
-            g.Children.Add(l);
+            Label versionLabel = new Label();
+            versionLabel.FontWeight = FontWeights.Bold;
+            versionLabel.HorizontalAlignment = HorizontalAlignment.Left;
+            versionLabel.VerticalAlignment = VerticalAlignment.Top;
+            versionLabel.Margin = new Thickness(5, 0, 0, 0);
+            versionLabel.Content = data.Version;
+            g.Children.Add(versionLabel);
 
-            Label l2 = new Label();
-            l2.HorizontalAlignment = HorizontalAlignment.Left;
-            l2.VerticalAlignment = VerticalAlignment.Top;
-            l2.Margin = new Thickness(5, 15, 0, 0);
-            l2.FontWeight = FontWeights.Black;
-            l2.FontSize = 10;
-            l2.Content = data.ReleseDate.ToString("dd.MM.yyyy");
-            g.Children.Add(l2);
+            Label dateLabel = new Label();
+            dateLabel.HorizontalAlignment = HorizontalAlignment.Left;
+            dateLabel.VerticalAlignment = VerticalAlignment.Top;
+            dateLabel.Margin = new Thickness(5, 15, 0, 0);
+            dateLabel.FontWeight = FontWeights.Black;
+            dateLabel.FontSize = 10;
+            dateLabel.Content = data.ReleseDate.ToString("dd.MM.yyyy");
+            g.Children.Add(dateLabel);
 
             TextBlock tb = new TextBlock();
             tb.TextWrapping = TextWrapping.Wrap;
@@ -152,7 +152,7 @@ namespace Updater
 
             Button bt = new Button();
             bt.Content = "установить";
-            bt.Style = Application.Current.FindResource("AccentedSquareButtonStyle") as System.Windows.Style;
+            bt.Style = Application.Current.FindResource("AccentedSquareButtonStyle") as Style;
             bt.HorizontalAlignment = HorizontalAlignment.Right;
             bt.VerticalAlignment = VerticalAlignment.Bottom;
             bt.Width = 82;
@@ -216,7 +216,7 @@ namespace Updater
 
         private void StartProgram()
         {
-            System.Diagnostics.Process.Start("SocialBot.exe");
+            Process.Start("SocialBot.exe");
         }
 
         private async Task<string> LoadProgram(string url)
@@ -244,15 +244,13 @@ namespace Updater
                 client.Headers[HttpRequestHeader.ContentType] = "application/x-www-form-urlencoded";
                 string data = "{\"Versions\":null,\"Kod\":9}";
                 string values = "data=" + data + "&h=" + MD5Hash.Hash(data);
-                var v = await client.UploadStringTaskAsync(url_data, values);
+                var response = await client.UploadStringTaskAsync(url_data, values);
 
-                string[] sp = v.Split(new string[] { "||" }, System.StringSplitOptions.None);
+                string[] parts = response.Split(new string[] { "||" }, StringSplitOptions.None);
                 
-                JObject req = JObject.Parse(sp[0]);
-                JArray arr = (JArray)req["Versions"];
-                var versions = arr.ToObject<VersionData[]>();
-
-                return versions;
+                JObject json = JObject.Parse(parts[0]);
+                JArray arr = (JArray)json["Versions"];
+                return arr.ToObject<VersionData[]>();
             }
         }
     }
