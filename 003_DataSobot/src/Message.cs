@@ -164,9 +164,9 @@ namespace DataSobot
             // The text is parsed once here only to read the code. Any JSON that is not an object
             // fails at this point, before any type is chosen.
             var obj = JObject.Parse(tx);
-            int Kod = (int)obj["Kod"];
+            int kod = (int)obj["Kod"];
 
-            switch (Kod)
+            switch (kod)
             {
                 case 1:
                     return JsonConvert.DeserializeObject<Authorization>(tx);
@@ -216,7 +216,7 @@ namespace DataSobot
                     return JsonConvert.DeserializeObject<BanInfo>(tx);
                 // Unknown codes raise a plain Exception whose text carries both the code and the
                 // full raw payload.
-                default: throw new Exception("Не известный тип данных. " + Environment.NewLine + Kod + Environment.NewLine + tx);
+                default: throw new Exception("Не известный тип данных. " + Environment.NewLine + kod + Environment.NewLine + tx);
             }
         }
         /// <summary>
